@@ -68,6 +68,9 @@ namespace Foundry.IntegrationGateway.Components.XmlQueueFilter.Tests
             App<MqSettings>.Instance.ReadFromQueueName = "in-" + id;
             App<MqSettings>.Instance.WriteToExchangeName = "out-" + id;
             App<Settings>.Instance.LifeSpan = TimeSpan.FromSeconds(3);
+            App<Settings>.Instance.FilterXPath = "/Order/Type";
+            App<Settings>.Instance.FilterValue = "Purchase";
+            App<Settings>.Instance.Logging = new List<LoggingHelper> { new LoggingHelper { Name = "OrderIds", XPath = "/Order/Id" } };
             _channel.QueueDeclare("in-" + id, true, false, false);
             _channel.ExchangeDeclare("out-" + id, ExchangeType.Fanout, true);
             this._targetQueue = _channel.QueueDeclare().QueueName;
