@@ -144,10 +144,10 @@ namespace Foundry.IntegrationGateway.Components.XmlQueueFilter
         /// <inheritdoc />
         protected override void Stop()
         {
-            // The writer is disposed before the reader, so both are released even though the
-            // reader's callback may still be mid-message.
-            this._toMq.Dispose();
+            // The reader is disposed before the writer, so a message still in its callback is
+            // forwarded before the writer is released.
             this._fromMq.Dispose();
+            this._toMq.Dispose();
         }
     }
 }
