@@ -75,10 +75,10 @@ namespace Foundry.IntegrationGateway.Components.XmlQueueFilter
                         var nav = document.CreateNavigator();
 
                         // Gets the node selected by the filter path
-                        var filterValue = nav.SelectSingleNode(App<Settings>.Instance.FilterXPath);
+                        var filterNode = nav.SelectSingleNode(App<Settings>.Instance.FilterXPath);
 
                         // Checks the value of the filter node
-                        if (!String.Equals(filterValue?.Value.Trim(), App<Settings>.Instance.FilterValue.Trim(), StringComparison.InvariantCultureIgnoreCase))
+                        if (!String.Equals(filterNode?.Value.Trim(), App<Settings>.Instance.FilterValue.Trim(), StringComparison.InvariantCultureIgnoreCase))
                         {
                             // If the filter value does not match, the message is ignored
                             ReportConsole($"{payloadString.Length} bytes read and ignored");
