@@ -144,8 +144,8 @@ namespace Foundry.IntegrationGateway.Components.XmlQueueFilter
         /// <inheritdoc />
         protected override void Stop()
         {
-            // The reader is disposed before the writer, so a message still in its callback is
-            // forwarded before the writer is released.
+            // The reader is disposed before the writer, so the broker stops delivering and takes
+            // back the unacknowledged messages before the writer is released.
             this._fromMq.Dispose();
             this._toMq.Dispose();
         }
